@@ -6,6 +6,7 @@ using System.Web.Http.Cors;
 using Newtonsoft.Json;
 using Evnetra.PKI.Signer.Cryptography.Net;
 using CryptoSignerV1.Models;
+using Encoding = System.Text.Encoding;
 
 namespace CryptoSignerV1.Controllers
 {

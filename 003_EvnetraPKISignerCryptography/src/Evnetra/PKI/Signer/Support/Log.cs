@@ -24,6 +24,9 @@ namespace Evnetra.PKI.Signer.Support
                 // of the log.
                 Log._appLogControl.Text = Log._appLog.ToString();
             }
+
+            // Each Write already shows the whole log, so nothing is held back to dump.
+            public void Dump() { }
         }
         #endregion
     
@@ -36,6 +39,8 @@ namespace Evnetra.PKI.Signer.Support
                 Log._appLog.AppendFormat("[{2:HH:mm:ss}] crypto: {0}{1}{1}", message, Environment.NewLine, DateTime.Now);
                 Log._appLogControl.Text = Log._appLog.ToString();
             }
+
+            public void Dump() { }
         }
         #endregion
         private static readonly StringBuilder _appLog = new StringBuilder();
