@@ -106,7 +106,7 @@ namespace CERTCLIENTLib
             generator.SetNotAfter(DateTime.UtcNow.AddYears(years));
             generator.SetPublicKey(publicKey);
             foreach (DerObjectIdentifier oid in extensions?.ExtensionOids ?? Enumerable.Empty<DerObjectIdentifier>())
-                generator.AddExtension(oid, extensions.GetExtension(oid).IsCritical, extensions.GetExtension(oid).Value.GetOctets());
+                generator.AddExtension(oid, extensions.GetExtension(oid).IsCritical, extensions.GetExtension(oid).GetParsedValue());
             return generator.Generate(new Asn1SignatureFactory("SHA256WITHRSA", signingKey));
         }
     }

@@ -186,9 +186,8 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
             CERTCLIENTLib.CCertRequest objCertRequestDisp = new CERTCLIENTLib.CCertRequestClass();
             try
             {
-                // The CA configuration is fixed as "host\CA name" and is not taken from a
-                // parameter.
-                const string config = @"172.16.1.62\Desarrollo-2008-CA";
+                // The CA configuration, "host\CA name", is the appSettings value CAConfig.
+                string config = System.Configuration.ConfigurationManager.AppSettings["CAConfig"];
                 int submitResult = objCertRequestDisp.Submit(RequestFlags.CR_IN_BASE64, request, null, config);
                 // Only an issued disposition returns a certificate; pending or failed submissions
                 // are logged and give null.
