@@ -66,7 +66,7 @@ namespace CERTENROLLLib
         /// <summary>
         /// The providers that stand for the ones installed on this machine.
         /// </summary>
-        private static readonly CCspInformation[] Installed =
+        internal static readonly CCspInformation[] Installed =
         {
             new CCspInformation("Microsoft Enhanced Cryptographic Provider v1.0", X509ProviderType.XCN_PROV_RSA_FULL, true, false, false, "RSA"),
             new CCspInformation("Microsoft Base Smart Card Crypto Provider", X509ProviderType.XCN_PROV_RSA_FULL, true, true, true, "RSA"),
@@ -107,14 +107,12 @@ namespace CERTENROLLLib
             IsRemovable = installed.IsRemovable;
             CspAlgorithms = installed.CspAlgorithms;
         }
-
-        internal static IEnumerable<CCspInformation> All => Installed;
     }
     public class CCspInformationClass : CCspInformation { }
 
     public class CCspInformations : List<CCspInformation>
     {
-        public void AddAvailableCsps() => AddRange(CCspInformation.All);
+        public void AddAvailableCsps() => AddRange(CCspInformation.Installed);
         public CCspInformation get_ItemByIndex(int Index) => this[Index];
     }
     public class CCspInformationsClass : CCspInformations { }
