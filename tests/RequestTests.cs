@@ -27,13 +27,15 @@ public class RequestTests
         Assert.False(crypto.IsHardwareDeviceFromName(Enhanced));
     }
 
-    [Fact]
-    public void CreateRequestGivesASignedRequestWithTheLegalAlternativeName()
+    [Theory]
+    [InlineData("Perez, Juan", "Perez Juan", "Director")]
+    [InlineData("Fernandez de la Torre, Juan Ignacio Maria", "Fernandez de la Torre Juan Ignacio Maria", "Director Nacional de Sistemas de Informacion y Tecnologia")]
+    public void CreateRequestGivesASignedRequestWithTheLegalAlternativeName(string name, string commonName, string jobTitle)
     {
         JObject answer = Api.Post("createRequest", new
         {
-            provider = SmartCard, dn = "CN=Juan Perez, O=Prueba, C=AR", name = "Perez, Juan", cuit = "20-12345678-9",
-            jobTitle = "Director", CertificateRequestType = 2, templateName = "Usuario"
+            provider = SmartCard, dn = "CN=Juan Perez, O=Prueba, C=AR", name, cuit = "20-12345678-9",
+            jobTitle, CertificateRequestType = 2, templateName = "Usuario"
         });
         Assert.True((bool)answer["Status"]);
         string pem = (string)answer["Request"];
@@ -44,7 +46,7 @@ public class RequestTests
 
         Asn1Encodable Item(string oid, string value) => new DerSet(new DerSequence(new DerObjectIdentifier(oid), new DerUtf8String(value)));
         var legal = new DerSequence(new DerTaggedObject(true, 4, new DerSequence(
-            Item("2.5.4.5", "CUIL 20123456789"), Item("2.5.4.3", "Perez Juan"), Item("2.5.4.12", "Director"))));
+            Item("2.5.4.5", "CUIL 20123456789"), Item("2.5.4.3", commonName), Item("2.5.4.12", jobTitle))));
         X509Extensions extensions = request.GetRequestedExtensions();
         Assert.Equal(legal.GetDerEncoded(), extensions.GetExtension(new DerObjectIdentifier(Oid.San)).Value.GetOctets());
         Assert.Equal(Hex.Decode("30 16 30 14 06 08 2B 06 01 05 05 07 0B 02 30 08 06 06 60 20 01 0A 02 02"),

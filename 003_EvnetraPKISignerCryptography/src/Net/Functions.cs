@@ -11,8 +11,8 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
         public static int GetByteLen(string normalVal)
         {
             // Counts one to six bytes per char by UTF-8 style ranges; a C# char is at most 65535,
-            // so only 1, 2 or 3 are reached and surrogate pairs count 3 + 3. For example "Ñ" gives
-            // 2.
+            // so only 1, 2 or 3 are reached, and each half of a surrogate pair counts 2, giving the
+            // pair's 4. For example "Ñ" gives 2.
             int intValBytesLen = 0;
             // Throws on a null string.
             for (int i = 0; i < normalVal.Length; i++)
@@ -21,6 +21,7 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
                 intValBytesLen +=
                 ch < 128 ? 1 :
                 ch < 2048 ? 2 :
+                char.IsSurrogate(ch) ? 2 :
                 ch < 65536 ? 3 :
                 ch < 2097152 ? 4 :
                 ch < 67108864 ? 5 :
@@ -58,10 +59,21 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
             for (int i = 0; i < cntTmp; i++)
             {
                 byte cTmp = bytesTmp[i];
-                // Bytes below 16 come out as one digit here. For example 10 gives "A ".
-                montoBytes = montoBytes + decimalToHex(cTmp) + " ";
+                // Bytes below 16 are padded to two digits. For example 10 gives "0A ".
+                montoBytes = montoBytes + TwoDigitsHex(decimalToHex(cTmp), true);
             }
             return montoBytes;
+        }
+
+        /// <summary>
+        /// DER length octets as hex, each with a trailing space: one byte below 128, else 81 or 82
+        /// and the length in one or two bytes. For example 40 gives "28 " and 300 gives "82 01 2C ".
+        /// </summary>
+        public static string DerLength(int len)
+        {
+            if (len < 128) return TwoDigitsHex(decimalToHex(len), true);
+            if (len < 256) return "81 " + TwoDigitsHex(decimalToHex(len), true);
+            return "82 " + TwoDigitsHex(decimalToHex(len >> 8), true) + TwoDigitsHex(decimalToHex(len & 255), true);
         }
 
         /// <summary>

@@ -139,15 +139,16 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
             // - uno es la cantidad de bytes de datos
             // - el otro, es de bytes adicionales en cada item
             
-            string san = "30 " + Functions.TwoDigitsHex(Functions.decimalToHex(_sanSecuencebyteLength), true) +
+            string san = "30 " + Functions.DerLength(_sanSecuencebyteLength) +
                                   smartcardHardwareIntegratedSerial +
                                   name2Uso +
                                   cargoOficial;
 
-            // Each wrapper adds 2 bytes of tag and length. For an inner content of 40 bytes, the
-            // headers are 30 28, then A4 2A, then 30 2C.
-            san = "A4 " + Functions.TwoDigitsHex(Functions.decimalToHex(_sanSecuencebyteLength + 2), true) + san;
-            san = "30 " + Functions.TwoDigitsHex(Functions.decimalToHex(_sanSecuencebyteLength + 2 + 2), true) + san;
+            // Each wrapper's length is the byte count of the hex built so far. For an inner content
+            // of 40 bytes, the headers are 30 28, then A4 2A, then 30 2C; from 128 bytes on they
+            // take the long form, such as 30 81 A8.
+            san = "A4 " + Functions.DerLength(san.Replace(" ", string.Empty).Length / 2) + san;
+            san = "30 " + Functions.DerLength(san.Replace(" ", string.Empty).Length / 2) + san;
 
             extension.Initialize(objectId, CERTENROLLLib.EncodingType.XCN_CRYPT_STRING_HEX_ANY, san);
             objRequest.X509Extensions.Add(extension);
