@@ -45,7 +45,7 @@ public class AppTests
     }
 
     [Fact]
-    public void CorsAnswersThePreflightAndMarksTheAnswer()
+    public void CorsAnswersThePreflightAndMarksTheAnswerForTheSetOriginsOnly()
     {
         var preflight = new HttpRequestMessage(HttpMethod.Options, Api.Url + "test");
         preflight.Headers.Add("Origin", "http://example.test");
@@ -53,12 +53,15 @@ public class AppTests
         preflight.Headers.Add("Access-Control-Request-Headers", "content-type");
         HttpResponseMessage answer = Api.Send(preflight);
         Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
-        Assert.Equal("*", answer.Headers.GetValues("Access-Control-Allow-Origin").Single());
+        Assert.Equal("http://example.test", answer.Headers.GetValues("Access-Control-Allow-Origin").Single());
         Assert.Equal("POST", answer.Headers.GetValues("Access-Control-Allow-Methods").Single());
         Assert.Equal("content-type", answer.Headers.GetValues("Access-Control-Allow-Headers").Single());
 
         answer = Api.Send(HttpMethod.Post, "test", "http://example.test");
         Assert.Equal("OK", answer.Content.ReadAsStringAsync().Result);
-        Assert.Equal("*", answer.Headers.GetValues("Access-Control-Allow-Origin").Single());
+        Assert.Equal("http://example.test", answer.Headers.GetValues("Access-Control-Allow-Origin").Single());
+
+        answer = Api.Send(HttpMethod.Post, "test", "http://other.test");
+        Assert.False(answer.Headers.Contains("Access-Control-Allow-Origin"));
     }
 }

@@ -14,7 +14,8 @@ namespace CryptoSignerV1
                 name: "Signer",
                 routeTemplate: "api/{controller}/{action}"
             );
-            config.EnableCors();
+            // The web pages allowed to call the API are the appSettings value CorsOrigins.
+            config.EnableCors(new EnableCorsAttribute(System.Configuration.ConfigurationManager.AppSettings["CorsOrigins"], "*", "*"));
             appBuilder.UseWebApi(config);
         }
     }

@@ -10,7 +10,6 @@ using Encoding = System.Text.Encoding;
 
 namespace CryptoSignerV1.Controllers
 {
-    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public class SignerController : ApiController
     {
         public string result;
