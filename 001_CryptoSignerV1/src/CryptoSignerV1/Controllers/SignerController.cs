@@ -2,7 +2,6 @@ using System;
 using System.Net.Http;
 using System.Text;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using Newtonsoft.Json;
 using Evnetra.PKI.Signer.Cryptography.Net;
 using CryptoSignerV1.Models;
