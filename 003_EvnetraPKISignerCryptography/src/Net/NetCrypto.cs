@@ -8,7 +8,7 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
     /// CertEnroll/CertCli backed implementation that lists providers, builds PKCS#10 requests,
     /// submits them and installs the responses.
     /// </summary>
-    public class NetCrypto : ICryptoFruit
+    public class NetCrypto : ICrypto
     {
         public enum CspOption
         {

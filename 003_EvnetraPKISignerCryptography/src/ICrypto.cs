@@ -4,7 +4,7 @@ namespace Evnetra.PKI.Signer.Cryptography
     /// Operations the UI needs to enroll a certificate, from building a request to installing the
     /// response.
     /// </summary>
-    public interface ICryptoFruit
+    public interface ICrypto
     {
         string CreateRequest(string provider, string distinguishedNameToEncode, string sanRfc822, string name, string cuit, string jobTitle, int idCertificateRequestType, string templateName);
         string SendRequest(string request);
