@@ -117,14 +117,7 @@ namespace CERTENROLLLib
     }
     public class CCspInformationsClass : CCspInformations { }
 
-    public interface IX509PrivateKey
-    {
-        X509PrivateKeyProtection KeyProtection { get; set; }
-        X509PrivateKeyExportFlags ExportPolicy { get; set; }
-        int Length { get; set; }
-    }
-
-    public class CX509PrivateKey : IX509PrivateKey
+    public class CX509PrivateKey
     {
         internal AsymmetricCipherKeyPair KeyPair;
         public int Length { get; set; }

@@ -103,7 +103,7 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
                 objPrivateKey.ProviderType = objCSP.Type;
 
                 // Configuramos la generacion de la llave privada
-                objPrivateKey.XEp_SetGenKeyFlags();
+                objPrivateKey.SetGenKeyFlags();
 
                 // Generamos el par de llaves
                 objPrivateKey.Create();

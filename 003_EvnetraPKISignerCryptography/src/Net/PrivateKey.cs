@@ -8,7 +8,7 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
         /// This is a function helps to configure the GenKey flags in the private key being generated.
         /// </summary>
         /// <param name="privateKey">The private key object being generated which will be the one holding the configured GenKey flags.</param>
-        public static void XEp_SetGenKeyFlags(this CERTENROLLLib.CX509PrivateKey privateKey)
+        public static void SetGenKeyFlags(this CERTENROLLLib.CX509PrivateKey privateKey)
         {
             int userProtectedFlag = 0x2;
             int keyLength = 2048;
@@ -17,11 +17,11 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
             int genKeyFlags = keyLength << 16;
             genKeyFlags = genKeyFlags | userProtectedFlag;
 
-            ((IX509PrivateKey)privateKey).KeyProtection = (userProtectedFlag & genKeyFlags) != 0
+            privateKey.KeyProtection = (userProtectedFlag & genKeyFlags) != 0
                 ? X509PrivateKeyProtection.XCN_NCRYPT_UI_PROTECT_KEY_FLAG
                 : X509PrivateKeyProtection.XCN_NCRYPT_UI_NO_PROTECTION_FLAG;
-            ((IX509PrivateKey)privateKey).ExportPolicy = X509PrivateKeyExportFlags.XCN_NCRYPT_ALLOW_EXPORT_NONE;
-            ((IX509PrivateKey)privateKey).Length = genKeyFlags >> 16;
+            privateKey.ExportPolicy = X509PrivateKeyExportFlags.XCN_NCRYPT_ALLOW_EXPORT_NONE;
+            privateKey.Length = genKeyFlags >> 16;
         }
 
     }
