@@ -1,6 +1,4 @@
-using System;
 using System.Text.RegularExpressions;
-using Evnetra.PKI.Signer.Support;
 
 namespace Evnetra.PKI.Signer.Cryptography.Net
 {
@@ -44,24 +42,17 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
 
             try
             {
-                try
-                {
-                    CERTENROLLLib.CX509ExtensionTemplateName extension = new CERTENROLLLib.CX509ExtensionTemplateNameClass();
-                    extension.InitializeEncode(sCTEOID);
-                    request.X509Extensions.Add((CERTENROLLLib.CX509Extension)extension);
-                }
-                catch
-                {
-                    CERTENROLLLib.CObjectId objId = new CERTENROLLLib.CObjectIdClass();
-                    CERTENROLLLib.CX509ExtensionTemplate extension = new CERTENROLLLib.CX509ExtensionTemplateClass();
-                    objId.InitializeFromValue(sCTEOID);
-                    extension.InitializeEncode(objId, majorVersion, minorVersion);
-                    request.X509Extensions.Add((CERTENROLLLib.CX509Extension)extension);
-                }
+                CERTENROLLLib.CX509ExtensionTemplateName extension = new CERTENROLLLib.CX509ExtensionTemplateNameClass();
+                extension.InitializeEncode(sCTEOID);
+                request.X509Extensions.Add((CERTENROLLLib.CX509Extension)extension);
             }
-            catch (Exception)
+            catch
             {
-                throw;
+                CERTENROLLLib.CObjectId objId = new CERTENROLLLib.CObjectIdClass();
+                CERTENROLLLib.CX509ExtensionTemplate extension = new CERTENROLLLib.CX509ExtensionTemplateClass();
+                objId.InitializeFromValue(sCTEOID);
+                extension.InitializeEncode(objId, majorVersion, minorVersion);
+                request.X509Extensions.Add((CERTENROLLLib.CX509Extension)extension);
             }
         }
 
@@ -82,7 +73,7 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
             const string softwareQCSTMT = "30 15 30 13 06 08 2B 06 01 05 05 07 0B 02 30 07 06 05 60 20 01 0A 01";
             const string hardwareQCSTMT = "30 16 30 14 06 08 2B 06 01 05 05 07 0B 02 30 08 06 06 60 20 01 0A 02 02";
 
-            extension.Initialize((CERTENROLLLib.CObjectId)objectId, CERTENROLLLib.EncodingType.XCN_CRYPT_STRING_HEX_ANY,
+            extension.Initialize(objectId, CERTENROLLLib.EncodingType.XCN_CRYPT_STRING_HEX_ANY,
                 isSoftware ? softwareQCSTMT : hardwareQCSTMT);
 
             request.X509Extensions.Add(extension);
@@ -96,10 +87,8 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
             // Initializing the caller's altname object changes its state.
             altname.InitializeFromString(CERTENROLLLib.AlternativeNameType.XCN_CERT_ALT_NAME_RFC822_NAME, sanRfc822);
 
-            CERTENROLLLib.CAlternativeNamesClass altname2 = new CERTENROLLLib.CAlternativeNamesClass();
-            altname2.Add(altname);
-
-            CERTENROLLLib.CAlternativeNames altnames = altname2;
+            CERTENROLLLib.CAlternativeNamesClass altnames = new CERTENROLLLib.CAlternativeNamesClass();
+            altnames.Add(altname);
 
             // Create the alternate names extension
             CERTENROLLLib.CX509ExtensionAlternativeNamesClass extension = new CERTENROLLLib.CX509ExtensionAlternativeNamesClass();
@@ -130,9 +119,9 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
             const string rfcSerialNumberOid = "55 04 05";
             const string rfcCommonNameOid = "55 04 03";
             const string rfcTitleOid = "55 04 0C";
-            string smartcardHardwareIntegratedSerial = GetSanSecuenceItem(cuit, rfcSerialNumberOid);
+            string serialNumberItem = GetSanSecuenceItem(cuit, rfcSerialNumberOid);
             // Commas are removed from the name and the other listed characters become spaces.
-            string name2Uso = GetSanSecuenceItem(invalidCharacters.Replace(name, " ").Replace(",", string.Empty), rfcCommonNameOid);
+            string commonNameItem = GetSanSecuenceItem(invalidCharacters.Replace(name, " ").Replace(",", string.Empty), rfcCommonNameOid);
             string cargoOficial = GetSanSecuenceItem(invalidCharacters.Replace(jobTitle, " "), rfcTitleOid);
             // el total de la longitud corresponde a los subitem (corresponde a la suma de todos los sanSecuenceByteLength de todos los subitems
             // y los literal "30 LENGTH" y "A4 LENGTH", que son dos items independientes: 
@@ -140,8 +129,8 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
             // - el otro, es de bytes adicionales en cada item
             
             string san = "30 " + Functions.DerLength(_sanSecuencebyteLength) +
-                                  smartcardHardwareIntegratedSerial +
-                                  name2Uso +
+                                  serialNumberItem +
+                                  commonNameItem +
                                   cargoOficial;
 
             // Each wrapper's length is the byte count of the hex built so far. For an inner content
@@ -165,9 +154,9 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
             // The lengths are counted from the value length. For a 5-byte value, 0C adds 2 bytes,
             // the OID adds 5 and the Sequence header adds 2, giving Set 31 10, Sequence 30 0C and
             // a total of 16 = 11 + 5. The single-digit hex values rely on TwoDigitsHex padding.
-            string san = "31 " + Functions.TwoDigitsHex(Functions.decimalToHex((9 + len)), true);
+            string san = "31 " + Functions.TwoDigitsHex(Functions.decimalToHex(9 + len), true);
             // The leading space gives a double space here, which the hex parser accepts.
-            san = san + " 30 " + Functions.TwoDigitsHex(Functions.decimalToHex((7 + len)), true);
+            san = san + " 30 " + Functions.TwoDigitsHex(Functions.decimalToHex(7 + len), true);
             san = san + "06 03 " + oid;
             san = san + "0C " + Functions.TwoDigitsHex(Functions.decimalToHex(len), true) + valorEnBytes;
 
