@@ -24,8 +24,7 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
         {
             CspOption option = CspOption.All;
             if (filterSoftwareProviders) option = CspOption.HardwareOnly;
-            IList<string> salida = GetCsp(option);
-            return salida;
+            return GetCsp(option);
         }
 
         public IList<string> GetCsp(CspOption CSPoption)
@@ -151,15 +150,13 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
                     // rebuilt with SHA-1.
                     objPKCS10.SetHashAlgorithm();
                     objEnroll.InitializeFromRequest(objPKCS10);
-                    string staticPkcs10 = objEnroll.CreateRequest(CERTENROLLLib.EncodingType.XCN_CRYPT_STRING_BASE64REQUESTHEADER);
-                    return staticPkcs10;
+                    return objEnroll.CreateRequest(CERTENROLLLib.EncodingType.XCN_CRYPT_STRING_BASE64REQUESTHEADER);
                 }
                 catch (System.Exception)
                 {
                     objPKCS10.SetHashAlgorithm(Request.hashAlg.sha1);
                     objEnroll.InitializeFromRequest(objPKCS10);
-                    string staticPkcs10 = objEnroll.CreateRequest(CERTENROLLLib.EncodingType.XCN_CRYPT_STRING_BASE64REQUESTHEADER);
-                    return staticPkcs10;
+                    return objEnroll.CreateRequest(CERTENROLLLib.EncodingType.XCN_CRYPT_STRING_BASE64REQUESTHEADER);
                 } 
             }
             catch (System.Exception ex)
@@ -206,8 +203,7 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
                 }
 
                 // Returns the Base64 certificate together with its chain.
-                string certificate = objCertRequestDisp.GetCertificate(RequestFlags.CR_OUT_BASE64 | RequestFlags.CR_OUT_CHAIN);
-                return certificate;
+                return objCertRequestDisp.GetCertificate(RequestFlags.CR_OUT_BASE64 | RequestFlags.CR_OUT_CHAIN);
             }
             catch (System.Exception ex)
             {
