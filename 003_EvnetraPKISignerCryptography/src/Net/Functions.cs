@@ -17,7 +17,7 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
             // Throws on a null string.
             for (int i = 0; i < normalVal.Length; i++)
             {
-                char ch = normalVal.ToCharArray()[i];
+                char ch = normalVal[i];
                 intValBytesLen +=
                 ch < 128 ? 1 :
                 ch < 2048 ? 2 :
@@ -51,18 +51,16 @@ namespace Evnetra.PKI.Signer.Cryptography.Net
         /// </summary>
         public static string StringToHex(string tmp)
         {
-            string montoBytes = "";
+            string hexBytes = "";
             byte[] bytesTmp = System.Text.Encoding.UTF8.GetBytes(tmp);
-            int cntTmp = bytesTmp.Length;
 
             // recorremos los bytes UTF-8 del string tmp
-            for (int i = 0; i < cntTmp; i++)
+            for (int i = 0; i < bytesTmp.Length; i++)
             {
-                byte cTmp = bytesTmp[i];
                 // Bytes below 16 are padded to two digits. For example 10 gives "0A ".
-                montoBytes = montoBytes + TwoDigitsHex(decimalToHex(cTmp), true);
+                hexBytes = hexBytes + TwoDigitsHex(decimalToHex(bytesTmp[i]), true);
             }
-            return montoBytes;
+            return hexBytes;
         }
 
         /// <summary>
