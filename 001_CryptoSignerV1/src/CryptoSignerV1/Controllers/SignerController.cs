@@ -76,7 +76,7 @@ namespace CryptoSignerV1.Controllers
                 request = netCrypto.CreateRequest(requestData.provider, requestData.dn,
                 requestData.eMail, requestData.name, requestData.cuit, requestData.jobTitle,
                 requestData.CertificateRequestType, requestData.templateName);
-                newResponse = new RequestResponse(request, (request is null) == false, "");
+                newResponse = new RequestResponse(request, request != null, "");
             }
             catch (Exception e)
             {
